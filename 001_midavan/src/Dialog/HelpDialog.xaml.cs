@@ -1,0 +1,38 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace midavan.Dialog
+{
+	/// <summary>
+	/// Interaction logic for HelpDialog.xaml
+	/// </summary>
+	public partial class HelpDialog : BaseDialog
+	{
+		public HelpDialog()
+		{
+			InitializeComponent();
+			// Set right after InitializeComponent, since the help field exists only once the
+			// markup has loaded.
+			help.Dir = "Assets/help-main";
+			this.Loaded += new RoutedEventHandler(HelpDialog_Loaded);
+		}
+
+		private void HelpDialog_Loaded(object sender, EventArgs e)
+		{
+			jalrora.Class.UnitManager.RegisterGrid(grid);
+			jalrora.Class.UnitManager.RegisterProperties(StartHelpCheck, LayoutTransformProperty);
+		}
+
+		private void OKButton_Click(object sender, RoutedEventArgs e)
+		{
+			// OK and the close button act alike: neither sets DialogResult.
+			Close();
+		}
+
+		private void CloseButton_Click(object sender, RoutedEventArgs e)
+		{
+			Close();
+		}
+	}
+}

@@ -1,0 +1,135 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using jalrora.Class;
+
+namespace kcb5tools.Pages
+{
+    /// <summary>
+    /// Interaction logic for SettingsPage.xaml
+    /// </summary>
+    public partial class SettingsPage : BasePage
+    {
+        const string DummyPassword = "********";
+        string oldPassword;
+        bool hasOldPassword = false;
+
+        bool loaded = false;
+
+        public SettingsPage()
+        {
+            InitializeComponent();
+        }
+
+        void Modified()
+        {
+            if (loaded)
+            {
+                SaveButton.IsEnabled = true;
+            }
+        }
+
+        void Save() {
+            SaveButton.IsEnabled = false;
+            if (hasOldPassword)
+            {
+                string oldPass = OldPasswordText.Text;
+                if (oldPass.Equals(oldPassword))
+                {
+                    AppConfig.Instance.Password = PasswordText.Text;
+                }
+                else
+                {
+                    MessageBox.Show(
+                        "Old password does not match.\n\nPlease enter the previously used password and then try again.",
+                        "Password does not match"
+                    );
+                    SaveButton.IsEnabled = true;
+                    return;
+                }
+            }
+            else
+            {
+                AppConfig.Instance.Password = PasswordText.Text;
+            }
+            AppConfig.Save();
+            MessageBox.Show("Your changes have been saved.", "Saved");
+        }
+
+        public override bool CanLeave()
+        {
+            if (SaveButton.IsEnabled)
+            {
+                var result = MessageBox.Show(
+                    "Changes have been made.\n\nDo you want to save before continuing?",
+                    "Save changes?", MessageBoxButton.YesNoCancel);
+                if (result == MessageBoxResult.Cancel)
+                {
+                    return false;
+                }
+                else if (result == MessageBoxResult.Yes)
+                {
+                    Save();
+                }
+            }
+            return true;
+        }
+
+        private void SettingsPage_Loaded(object sender, RoutedEventArgs e)
+        {
+            int sl = AppConfig.Instance.SaveSize;
+            SaveSizeCombo.SelectedValue = sl.ToString();
+            Allow allow = AppConfig.Instance.AllowPrint;
+            AllowPrintCombo.SelectedValue = allow.ToString();
+            oldPassword = AppConfig.Instance.Password;
+            hasOldPassword = !String.IsNullOrEmpty(oldPassword);
+            if (hasOldPassword)
+            {
+                PasswordText.Text = DummyPassword;
+            }
+            OldPasswordLabel.Visibility = hasOldPassword ? Visibility.Visible : Visibility.Collapsed;
+            OldPasswordText.Visibility = hasOldPassword ? Visibility.Visible : Visibility.Collapsed;
+            loaded = true;
+        }
+
+        private void SaveSizeCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            string value = SaveSizeCombo.SelectedValue.ToString();
+            if (!int.TryParse(value, out int sl)) sl = 0;
+            if(AppConfig.Instance.SaveSize != sl)
+            {
+                AppConfig.Instance.SaveSize = sl;
+                Modified();
+            }
+        }
+
+        private void AllowPrintCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            string value = AllowPrintCombo.SelectedValue.ToString();
+            if (!Enum.TryParse(value, out Allow allow)) allow = Allow.Print;
+            if (AppConfig.Instance.AllowPrint != allow)
+            {
+                AppConfig.Instance.AllowPrint = allow;
+                Modified();
+            }
+        }
+
+        private void PasswordText_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            Modified();
+        }
+
+        private void SaveButton_Click(object sender, RoutedEventArgs e)
+        {
+            Save();
+        }
+
+        private void PasswordText_GotFocus(object sender, RoutedEventArgs e)
+        {
+            if (PasswordText.Text.Equals(DummyPassword))
+            {
+                PasswordText.Clear();
+            }
+        }
+    }
+}
