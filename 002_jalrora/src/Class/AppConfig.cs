@@ -47,6 +47,11 @@ namespace jalrora.Class {
         /// </summary>
         public string Password = "";
 
+        /// <summary>
+        /// Base address of the site (catalog, download, credits, registration)
+        /// </summary>
+        public string SiteAddress = "http://127.0.0.1:5080/";
+
         private static void ReadFromFile() {
             ready = true;
             if(File.Exists(filename)) {

@@ -1,0 +1,42 @@
+using System.IO;
+using System.Xml.Serialization;
+using jalrora.Class;
+using Xunit;
+
+namespace tests
+{
+	public class AppConfigTests
+	{
+		private static AppConfig ReadBack()
+		{
+			using var stream = File.OpenRead(FileUtil.AppDataFileName("config.xml"));
+			return (AppConfig)new XmlSerializer(typeof(AppConfig)).Deserialize(stream);
+		}
+
+		[Fact]
+		public void SaveWritesTheFieldsTheOtherProgramReads()
+		{
+			AppConfig.Instance.AllowPrint = Allow.Password;
+			AppConfig.Instance.SaveSize = 2048;
+			AppConfig.Instance.Password = "secret";
+			AppConfig.Instance.SiteAddress = "http://127.0.0.1:5081/";
+			AppConfig.Save();
+
+			AppConfig read = ReadBack();
+			Assert.Equal(Allow.Password, read.AllowPrint);
+			Assert.Equal(2048, read.SaveSize);
+			Assert.Equal("secret", read.Password);
+			Assert.Equal("http://127.0.0.1:5081/", read.SiteAddress);
+		}
+
+		[Fact]
+		public void YesAndPrintAreOneValueWrittenAsPrint()
+		{
+			AppConfig.Instance.AllowPrint = Allow.Yes;
+			AppConfig.Save();
+
+			Assert.Contains("<AllowPrint>Print</AllowPrint>", File.ReadAllText(FileUtil.AppDataFileName("config.xml")));
+			Assert.Equal(Allow.Print, ReadBack().AllowPrint);
+		}
+	}
+}
