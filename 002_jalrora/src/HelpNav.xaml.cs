@@ -31,6 +31,11 @@ namespace jalrora {
             contentsSource = FileUtil.SourceFileName(Dir + "/contents.html");
             indexSource = FileUtil.SourceFileName(Dir + "/index.html");
 
+            // Loaded comes again each time the control is shown, so the handlers of the last showing
+            // are taken off first.
+            HtmlContents.Navigating -= HtmlContents_Navigating;
+            HtmlPage.Navigating -= HtmlPage_Navigating;
+
             HtmlContents.Navigate(contentsSource);
             HtmlPage.Navigate(currentPage ?? indexSource);
 

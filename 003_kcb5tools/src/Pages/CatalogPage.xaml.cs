@@ -49,7 +49,7 @@ namespace kcb5tools.Pages
 						Margin = new Thickness(4),
 						Stretch = Stretch.Uniform,
 						Cursor = Cursors.Hand,
-						Tag = Path.GetFileNameWithoutExtension(name),
+						Tag = name,
 						ToolTip = name
 					};
 

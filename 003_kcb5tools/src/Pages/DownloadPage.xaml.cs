@@ -92,6 +92,8 @@ namespace kcb5tools.Pages
                 string r = await response.Content.ReadAsStringAsync();
                 // Each line of the reply becomes one thumbnail, in server order.
                 string[] lines = r.Split('\n');
+                // The page is kept between visits, so the catalog of the last visit is replaced.
+                CatalogThumbs.Children.Clear();
                 foreach (string line in lines)
                 {
                     AddBookThumb(new BookInfo(line));

@@ -17,6 +17,7 @@ namespace kcb5tools.Pages
         public HelpPage()
         {
             InitializeComponent();
+            Nav.Dir = "Assets/help";
         }
     }
 }
