@@ -56,6 +56,7 @@ namespace midavan.Control
                 case PaintMode.Brush:
                 case PaintMode.MagicBrush:
                 case PaintMode.Fill:
+                case PaintMode.RFill:
                     // Clicking an empty slot leaves the brush colour unchanged.
                     if(!isTransparent)
                         ColoringManager.Color = color;

@@ -107,6 +107,7 @@ namespace midavan.Control
                 case PaintMode.Brush:
                 case PaintMode.MagicBrush:
                 case PaintMode.Fill:
+                case PaintMode.RFill:
                     ColoringManager.Color = color;
                     break;
                 // The dropper also makes the clicked colour the brush colour.

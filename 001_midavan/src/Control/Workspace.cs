@@ -573,11 +573,7 @@ namespace midavan.Control
 
 		public void Undo()
 		{
-			if (history.IsLast)
-			{
-				history.SaveImage(virtRTB);
-			}
-
+			// LoadPage and EndChange have already saved the page as shown.
 			ImageSource past = history.Undo();
 			if (past != null)
 			{
