@@ -4,6 +4,7 @@ using midavan.Dialog;
 using System;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace midavan
@@ -30,6 +31,7 @@ namespace midavan
             ColoringManager.Color = paletteControl.Palette.Colors[0];
             ColoringManager.Opacity = 1;
             ColoringManager.BrushSize = 8;
+            UpdateZoomButtons();
 
             App.DialogOpened += (sender, e) => root.Opacity = 0.5;
             App.DialogClosed += (sender, e) => root.Opacity = 1;
@@ -89,6 +91,149 @@ namespace midavan
             workspace.LoadPage(e.Page);
             book = e.Book;
             page = e.Page;
+            UpdateZoomButtons();
+        }
+
+        private void UpdateZoomButtons()
+        {
+            zoomInButton.IsEnabled = workspace.CanZoomIn;
+            zoomOutButton.IsEnabled = workspace.CanZoomOut;
+        }
+
+        private void UndoButton_Click(object sender, RoutedEventArgs e)
+        {
+            workspace.Undo();
+        }
+
+        private void RedoButton_Click(object sender, RoutedEventArgs e)
+        {
+            workspace.Redo();
+        }
+
+        private void Window_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.Z)
+            {
+                workspace.Undo();
+            }
+            else if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.Y)
+            {
+                workspace.Redo();
+            }
+        }
+
+        private void ZoomInButton_Click(object sender, RoutedEventArgs e)
+        {
+            workspace.ZoomIn();
+            UpdateZoomButtons();
+        }
+
+        private void ZoomOutButton_Click(object sender, RoutedEventArgs e)
+        {
+            workspace.ZoomOut();
+            UpdateZoomButtons();
+        }
+
+        private void SaveButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (page == null)
+            {
+                return;
+            }
+            var dialog = new Microsoft.Win32.SaveFileDialog
+            {
+                InitialDirectory = FileUtil.UserSavePath,
+                FileName = page.FileKey + ".png",
+                DefaultExt = "png",
+                Filter = "PNG image (*.png)|*.png"
+            };
+            if (dialog.ShowDialog(this) == true)
+            {
+                workspace.SaveColoredPage(dialog.FileName);
+            }
+        }
+
+        /// <summary>
+        /// The book tools' settings decide whether printing is allowed
+        /// </summary>
+        private void PrintButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (page == null)
+            {
+                return;
+            }
+            switch (AppConfig.Instance.AllowPrint)
+            {
+                case Allow.None:
+                    MessageBox.Show("Printing is not allowed.\n\nIt can be allowed in the settings of the Coloring Book Tools.", "Cannot print");
+                    return;
+                case Allow.Password:
+                    if (new PasswordDialog { Owner = this }.ShowDialog() != true)
+                    {
+                        return;
+                    }
+                    break;
+            }
+            workspace.PrintColoredPage();
+        }
+
+        private void ColorBox_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            new ColorPickerDialog { Owner = this }.ShowDialog();
+        }
+
+        private void RandomButton_Click(object sender, RoutedEventArgs e)
+        {
+            ColoringManager.Randomise();
+            Sound.Play(Sound.Effect.Random);
+        }
+
+        private void BrushSizeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            ColoringManager.BrushSize = (int)Math.Round(e.NewValue);
+        }
+
+        private void OpacitySlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            ColoringManager.Opacity = e.NewValue;
+        }
+
+        private void SettingsButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SettingsDialog { Owner = this }.ShowDialog();
+        }
+
+        private void OpenHelp()
+        {
+            new HelpDialog { Owner = this }.ShowDialog();
+        }
+
+        private void HelpButton_Click(object sender, RoutedEventArgs e)
+        {
+            OpenHelp();
+        }
+
+        private void AboutButton_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new AboutDialog { Owner = this };
+            dialog.LinkClicked += (about, link) =>
+            {
+                // about.html links only to the help.
+                if (link == "help.html")
+                {
+                    dialog.Close();
+                    Dispatcher.BeginInvoke(new Action(OpenHelp));
+                }
+            };
+            dialog.ShowDialog();
+        }
+
+        private void Window_ContentRendered(object sender, EventArgs e)
+        {
+            if (Properties.Settings.Default.ShowHelp)
+            {
+                OpenHelp();
+            }
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

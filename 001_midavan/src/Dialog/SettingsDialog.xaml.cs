@@ -50,6 +50,7 @@ namespace midavan.Dialog
 			UpdateMuteMusic();
 			UpdateMuteSFX();
 			UpdateMuteSlider();
+			UpdateMuteUI();
 			ready = true;
 		}
 
