@@ -115,12 +115,20 @@ namespace jalrora.Class
 			Height = h;
 			var keys = new List<int>(bounds.Keys);
 			keys.Sort();
+			// Renumbers the areas from 1 in the order they are added, so the numbers become the
+			// index even where the file skips a number.
+			var position = new Dictionary<int, int> { { 0, 0 } };
 			foreach (int n in keys) {
 				int[] b = bounds[n];
 				Areas.Add(PixelArea.FromPixels(new Int32Rect(b[0], b[1], b[2] - b[0] + 1, b[3] - b[1] + 1),
 					(x, y) => numbers[y * w + x] == n));
+				position.Add(n, Areas.Count);
 			}
-			ResetOutline();
+			for (int i = 0; i < numbers.Length; i++) {
+				numbers[i] = position[numbers[i]];
+			}
+			index = numbers;
+			MakeOutline();
 		}
 
 		public void Write()
@@ -149,6 +157,11 @@ namespace jalrora.Class
 		public void ResetOutline()
 		{
 			BuildIndex();
+			MakeOutline();
+		}
+
+		private void MakeOutline()
+		{
 			var px = new byte[Width * Height * 4];
 			for (int i = 0; i < index.Length; i++) {
 				// Black is 0 in every colour byte, so only alpha is set.

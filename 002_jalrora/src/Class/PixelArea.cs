@@ -46,8 +46,17 @@ namespace jalrora.Class
 			var converted = new FormatConvertedBitmap(source, PixelFormats.Bgra32, null, 0);
 			int w = converted.PixelWidth;
 			int h = converted.PixelHeight;
-			pixels = new byte[w * h * 4];
-			converted.CopyPixels(pixels, w * 4, 0);
+			var px = new byte[w * h * 4];
+			converted.CopyPixels(px, w * 4, 0);
+			SetPixels(px, w, h);
+		}
+
+		/// <summary>
+		/// Takes the mask as Bgra32 bytes, row by row.
+		/// </summary>
+		private void SetPixels(byte[] px, int w, int h)
+		{
+			pixels = px;
 			area = 0;
 			for (int i = 3; i < pixels.Length; i += 4) {
 				if (pixels[i] != 0) { area++; }
@@ -82,7 +91,7 @@ namespace jalrora.Class
 				}
 			}
 			var pixelArea = new PixelArea { IntBounds = bounds };
-			pixelArea.SetBmp(BitmapSource.Create(bounds.Width, bounds.Height, 96, 96, PixelFormats.Bgra32, null, px, bounds.Width * 4));
+			pixelArea.SetPixels(px, bounds.Width, bounds.Height);
 			return pixelArea;
 		}
 
