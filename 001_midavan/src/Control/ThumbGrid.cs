@@ -275,7 +275,7 @@ namespace midavan.Control
             else
                 {
                 var cols = maxColumns;
-                while (BestFitHeight(cols - 1) <= availHeight && cols > 1)
+                while (cols > 1 && BestFitHeight(cols - 1) <= availHeight)
                     --cols;
                 MakeGrid(cols);
                 }

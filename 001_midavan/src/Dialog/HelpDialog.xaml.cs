@@ -24,6 +24,13 @@ namespace midavan.Dialog
 			jalrora.Class.UnitManager.RegisterProperties(StartHelpCheck, LayoutTransformProperty);
 		}
 
+		protected override void BaseDialog_Closed(object sender, EventArgs e)
+		{
+			// Saved now, so a later Reload (Settings › Cancel) keeps "Show help at start".
+			Properties.Settings.Default.Save();
+			base.BaseDialog_Closed(sender, e);
+		}
+
 		private void OKButton_Click(object sender, RoutedEventArgs e)
 		{
 			// OK and the close button act alike: neither sets DialogResult.

@@ -202,8 +202,8 @@ namespace jalrora.Class
 		}
 
 		/// <summary>
-		/// The area covering the pixel, or else the nearest one within a few pixels, so a click on
-		/// a line picks the area beside it.
+		/// The area covering the pixel, or else the nearest one within a few pixels whose bounds
+		/// hold the pixel, so a click on a line picks the area beside it.
 		/// </summary>
 		public PixelArea AreaNearPoint(int x, int y)
 		{
@@ -213,7 +213,8 @@ namespace jalrora.Class
 				for (int dx = -NearDistance; dx <= NearDistance; dx++) {
 					int d = dx * dx + dy * dy;
 					PixelArea area = d < best ? AreaAtPoint(x + dx, y + dy) : null;
-					if (area != null) {
+					if (area != null && area.IntBounds.X <= x && area.IntBounds.Y <= y &&
+						x < area.IntBounds.X + area.IntBounds.Width && y < area.IntBounds.Y + area.IntBounds.Height) {
 						nearest = area;
 						best = d;
 					}
