@@ -5,8 +5,18 @@ using Xunit;
 
 namespace tests
 {
-	public class AppConfigTests
+	public class AppConfigTests : System.IDisposable
 	{
+		// The shared config.xml as it was before the test, put back afterwards; null when there was none.
+		private readonly byte[] saved = File.Exists(FileUtil.AppDataFileName("config.xml"))
+			? File.ReadAllBytes(FileUtil.AppDataFileName("config.xml")) : null;
+
+		public void Dispose()
+		{
+			if (saved == null) File.Delete(FileUtil.AppDataFileName("config.xml"));
+			else File.WriteAllBytes(FileUtil.AppDataFileName("config.xml"), saved);
+		}
+
 		private static AppConfig ReadBack()
 		{
 			using var stream = File.OpenRead(FileUtil.AppDataFileName("config.xml"));

@@ -406,6 +406,7 @@ namespace kcb5tools.Pages
             ThumbsPanel.Children.Clear();
             BookNameText.Text = "";
             selectedBookName = "";
+            coloringBook = null;
             newCover = null;
             thumbsChanged = false;
         }
@@ -636,6 +637,7 @@ namespace kcb5tools.Pages
 
         private void DeleteBookButton_Click(object sender, RoutedEventArgs e)
         {
+            if (coloringBook == null) return;
             var r = MessageBox.Show("Do you really want to delete this book.\n\nDeletion is PERMANENT!",
                 "Delete coloring book?", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
             if (r == MessageBoxResult.Yes)

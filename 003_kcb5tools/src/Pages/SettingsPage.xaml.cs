@@ -36,7 +36,9 @@ namespace kcb5tools.Pages
                 string oldPass = OldPasswordText.Text;
                 if (oldPass.Equals(oldPassword))
                 {
-                    AppConfig.Instance.Password = PasswordText.Text;
+                    // The stars mean the password is unchanged.
+                    if (!PasswordText.Text.Equals(DummyPassword))
+                        AppConfig.Instance.Password = PasswordText.Text;
                 }
                 else
                 {
