@@ -7,19 +7,20 @@ namespace tests
 {
 	public class AppConfigTests : System.IDisposable
 	{
+		private static readonly string ConfigFile = FileUtil.AppDataFileName("config.xml");
+
 		// The shared config.xml as it was before the test, put back afterwards; null when there was none.
-		private readonly byte[] saved = File.Exists(FileUtil.AppDataFileName("config.xml"))
-			? File.ReadAllBytes(FileUtil.AppDataFileName("config.xml")) : null;
+		private readonly byte[] saved = File.Exists(ConfigFile) ? File.ReadAllBytes(ConfigFile) : null;
 
 		public void Dispose()
 		{
-			if (saved == null) File.Delete(FileUtil.AppDataFileName("config.xml"));
-			else File.WriteAllBytes(FileUtil.AppDataFileName("config.xml"), saved);
+			if (saved == null) File.Delete(ConfigFile);
+			else File.WriteAllBytes(ConfigFile, saved);
 		}
 
 		private static AppConfig ReadBack()
 		{
-			using var stream = File.OpenRead(FileUtil.AppDataFileName("config.xml"));
+			using var stream = File.OpenRead(ConfigFile);
 			return (AppConfig)new XmlSerializer(typeof(AppConfig)).Deserialize(stream);
 		}
 
@@ -45,7 +46,7 @@ namespace tests
 			AppConfig.Instance.AllowPrint = Allow.Yes;
 			AppConfig.Save();
 
-			Assert.Contains("<AllowPrint>Print</AllowPrint>", File.ReadAllText(FileUtil.AppDataFileName("config.xml")));
+			Assert.Contains("<AllowPrint>Print</AllowPrint>", File.ReadAllText(ConfigFile));
 			Assert.Equal(Allow.Print, ReadBack().AllowPrint);
 		}
 	}
