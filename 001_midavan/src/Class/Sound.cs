@@ -345,12 +345,14 @@ namespace midavan.Class
                 // Each sample moves Amplitude by changeAmp. Since changeAmp is 2 * maxAmp / 32767,
                 // a full fade always takes about 16384 samples, roughly 0.37 s at 44.1 kHz,
                 // whatever the volume. Fade-in takes priority, so a fade-out asked for during a
-                // fade-in begins only after the fade-in finishes.
+                // fade-in begins only after the fade-in finishes. The fade-in stops at maxAmp, so
+                // the last step never overshoots the 16-bit range.
                 if (fadeIn)
                 {
                     Amplitude += changeAmp;
                     if (Amplitude >= maxAmp)
                     {
+                        Amplitude = maxAmp;
                         fadeIn = false;
                     } 
                 }
@@ -377,8 +379,9 @@ namespace midavan.Class
             volume = value;
             maxAmp = Math.Round(MAX_AMPLITUDE * volume);
             changeAmp = 2 * maxAmp / MAX_AMPLITUDE;
-            // Setting the volume jumps Amplitude straight to the full level, without fading.
-            Amplitude = MAX_AMPLITUDE * volume;
+            // While sounding steadily, Amplitude jumps straight to the new level. While silent or
+            // fading it is left alone, so the next fade-in still starts from nothing.
+            if (!fadeIn && !fadeOut && Amplitude > 0) Amplitude = MAX_AMPLITUDE * volume;
         }
 
         /// <summary>
@@ -387,6 +390,8 @@ namespace midavan.Class
         public void FadeIn()
         { 
             this.fadeIn = true;
+            // A fade-out still under way is dropped, so the sound stays on after the fade-in.
+            this.fadeOut = false;
         }
         /// <summary>
         /// Fade out amplitude to off.

@@ -119,12 +119,12 @@ namespace midavan.Control
             if(!doneFirst)
             {
                 FirstLoad();
+                // Captured before UpdateBackground first replaces them, and only then, since a
+                // later load would take the replacements. The Normal style restores these brushes.
+                origBackground = Background;
+                origBorderBrush = BorderBrush;
                 doneFirst = true;
             }
-            // Captured before UpdateBackground replaces them. The Normal style restores these
-            // brushes.
-            origBackground = Background;
-            origBorderBrush = BorderBrush;
             UpdateBackground();
             // Runs again after UpdateBackground so HoverBackground picks up the Background just
             // assigned. The call inside UpdateBackground sees the previous one.

@@ -96,6 +96,8 @@ namespace midavan.Control
             // The palette must hold at least 20 colours.
             for (int i = 0; i < 20; i++)
                 els[i].Color = palette.Colors[i];
+            // Setting the colours reset every frame, so no box stays marked as selected.
+            selectedElIndex = -1;
         }
 
         private void El_MouseDown(object sender, MouseButtonEventArgs e)

@@ -128,10 +128,14 @@ namespace midavan.Control
         private void ThumbMouseDown(object sender, MouseButtonEventArgs e)
             {
             var image = (Image)sender;
+            var previous = images.Find(i => i.Tag.Equals(selected));
             // Raised before selected changes so OldValue carries the previous item; the frame
             // updates on MouseLeave, which redraws with the new selection.
             ItemSelected?.Invoke(this, new RoutedPropertyChangedEventArgs<object>(selected, image.Tag));
             selected = image.Tag;
+            // The previously selected thumbnail, if shown, loses its selected frame now.
+            if (previous != null && previous != image && previous.Parent != null)
+                ShowSelectionState((Border)previous.Parent, previous);
             }
 
         public void GoToPage(int index)
@@ -205,7 +209,9 @@ namespace midavan.Control
             // 100 high; height 480 gives (480 - 8) / 108 = 4 rows, 16 per page.
             colWidth = (availWidth - spacing * (columnCount + 1)) / columnCount;
             rowHeight = (int)(colWidth / thumbWHRatio);
-            rowCount = (availHeight - spacing) / (rowHeight + spacing);
+            // At least one row, so a very short grid still shows a clipped row rather than
+            // dividing by zero below.
+            rowCount = Math.Max(1, (availHeight - spacing) / (rowHeight + spacing));
             perPage = rowCount * columnCount;
 
             ColumnDefinitions.Clear();

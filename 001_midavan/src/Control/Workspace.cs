@@ -479,16 +479,24 @@ namespace midavan.Control
 			if (capturedPointer)
 			{
 				Point pt = e.GetPosition((Canvas)sender);
+				// Cleared before the release, so the LostMouseCapture it raises does not finish
+				// the stroke a second time.
+				capturedPointer = false;
 				BrushFinishAt(pt);
 				((UIElement)e.Source).ReleaseMouseCapture();
-				capturedPointer = false;
 			}
 		}
 
 		private void MainCanvas_LostMouseCapture(object sender, MouseEventArgs e)
 		{
 			((UIElement)e.Source).ReleaseMouseCapture();
-			capturedPointer = false;
+			// Capture lost mid-stroke, such as when the window is deactivated, ends the stroke
+			// where the pointer is, as a release would.
+			if (capturedPointer)
+			{
+				capturedPointer = false;
+				BrushFinishAt(e.GetPosition((Canvas)sender));
+			}
 		}
 
 		private void UpdateBrushAndPen()

@@ -48,7 +48,9 @@ namespace midavan.Dialog
 
         private void BaseDialog_Activated(object sender, EventArgs e)
         {
-            _ = Mouse.Capture(this, CaptureMode.None);
+            // SubTree capture sends presses outside the dialog to it, while its own controls
+            // still get theirs, so an outside press reaches BaseDialog_MouseDown and closes it.
+            _ = Mouse.Capture(this, CaptureMode.SubTree);
         }
 
         private void BaseDialog_MouseDown(object sender, MouseButtonEventArgs e)
