@@ -256,8 +256,9 @@ namespace jalrora.Class
 			unmap(hsla2, ref hueMap);
 
 			HSLA hsla = HSLAverage(hsla1, hsla2, ratio);
-			// Hue gap doubled to a 0..1 scale where 1 means opposite hues.
-			double deltaH = (hsla1.H - hsla2.H) * 2;
+			// Hue gap doubled to a 0..1 scale where 1 means opposite hues, whichever hue is lower.
+			// A grey has no real hue, as in HAverage, so it leaves no gap.
+			double deltaH = (hsla1.S == 0 || hsla2.S == 0) ? 0 : Math.Abs(hsla1.H - hsla2.H) * 2;
 			if (deltaH > 1.0) deltaH = 2.0 - deltaH;
 			if (deltaH > KC_CLOSENESS) {
 				deltaH = (deltaH - KC_CLOSENESS) / (1.0 - KC_CLOSENESS);
@@ -300,22 +301,22 @@ namespace jalrora.Class
 
 		static void unmap(HSLA hsla, ref HueMap a)
 		{
-			if (hsla.H <= a.h1) {
-				// Both maps hold only zeros, so these divisions give NaN or infinity whenever a
-				// branch is taken.
+			// Each stretch leaves out its end point, so a stretch of no width is never divided by.
+			// Mix's map holds only zeros, so every hue passes through unchanged.
+			if (hsla.H < a.h1) {
 				hsla.H = hsla.H * a.dk1 / a.dh1;
 			}
-			else if (hsla.H <= a.h2) {
+			else if (hsla.H < a.h2) {
 				hsla.H = a.k1 + ((hsla.H - a.h1) * a.dk2 / a.dh2);
 			}
 		}
 
 		static void map(HSLA hsla, ref HueMap a)
 		{
-			if (hsla.H <= a.k1) {
+			if (hsla.H < a.k1) {
 				hsla.H = hsla.H * a.dh1 / a.dk1;
 			}
-			else if (hsla.H <= a.k2) {
+			else if (hsla.H < a.k2) {
 				hsla.H = a.h1 + ((hsla.H - a.k1) * a.dh2 / a.dk2);
 			}
 		}
