@@ -49,5 +49,16 @@ namespace tests
 			Assert.Contains("<AllowPrint>Print</AllowPrint>", File.ReadAllText(ConfigFile));
 			Assert.Equal(Allow.Print, ReadBack().AllowPrint);
 		}
+
+		[Fact]
+		public void ReloadDropsChangesThatWereNotSaved()
+		{
+			AppConfig.Instance.SaveSize = 1024;
+			AppConfig.Save();
+			AppConfig.Instance.SaveSize = 2048;
+			AppConfig.Reload();
+
+			Assert.Equal(1024, AppConfig.Instance.SaveSize);
+		}
 	}
 }

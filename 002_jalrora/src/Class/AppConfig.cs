@@ -66,6 +66,13 @@ namespace jalrora.Class {
             }
         }
 
+        /// <summary>
+        /// Drops unsaved changes: the next use of Instance reads the file again.
+        /// </summary>
+        public static void Reload() {
+            ready = false;
+        }
+
         public static void Save() {
             XmlSerializer ser = new XmlSerializer(typeof(AppConfig));
             // Save goes through Instance, so the file is read first if it has not been loaded yet.

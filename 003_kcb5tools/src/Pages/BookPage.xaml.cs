@@ -327,6 +327,8 @@ namespace kcb5tools.Pages
 
         private void Thumb_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            // A release with no drag under way, such as after a right-click, moves nothing.
+            if (!draggingThumb) return;
             var image = (Image)sender;
             image.Opacity = 1;
             image.ReleaseMouseCapture();
@@ -409,6 +411,9 @@ namespace kcb5tools.Pages
             coloringBook = null;
             newCover = null;
             thumbsChanged = false;
+            // Pending page deletions and the import folder belong to the book being cleared.
+            deletePages.Clear();
+            sourcePath = null;
         }
 
         void SaveListFile()
@@ -540,6 +545,12 @@ namespace kcb5tools.Pages
 
         bool Import()
         {
+            if (sourcePath == null)
+            {
+                MessageBox.Show("Please choose a folder of coloring pages before importing.", "No source folder chosen");
+                return false;
+            }
+
             // The name typed in the box becomes selectedBookName before the files are written, so
             // the page list is saved under the new book's name.
             if (!TestNewName(out selectedBookName))
@@ -566,6 +577,7 @@ namespace kcb5tools.Pages
             }
             catch (InvalidOperationException ex)
             {
+                Prog.Visibility = Visibility.Hidden;
                 MessageBox.Show(ex.Message, "Cannot Create Coloring Book");
                 return false;
             }
@@ -607,6 +619,11 @@ namespace kcb5tools.Pages
                 }
 
                 LoadBook();
+            }
+            else
+            {
+                // The combo goes back to the book still loaded.
+                PopulateBooks();
             }
         }
 
@@ -706,6 +723,12 @@ namespace kcb5tools.Pages
 
         private void CoverImage_MouseDown(object sender, MouseButtonEventArgs e)
         {
+            if (mode == BookPageMode.Import && sourcePath == null)
+            {
+                MessageBox.Show("Please choose a folder of coloring pages before choosing its cover.", "No source folder chosen");
+                return;
+            }
+
             var path = FileUtil.UserPath;
             var dlg = new VistaOpenFileDialog();
             dlg.Title = "Load cover";
@@ -767,7 +790,7 @@ namespace kcb5tools.Pages
                     }
                 }
 
-                var coloringPage = ImportColoringPage(srcFilename, selectedBookName);
+                using var coloringPage = ImportColoringPage(srcFilename, selectedBookName);
                 if (coloringPage != null)
                 {
                     if (overwrite)

@@ -2,6 +2,7 @@ using jalrora.Class;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -40,7 +41,8 @@ namespace kcb5tools.Pages
 			foreach (string name in bookNames)
 			{
 				var book = new ColoringBook(name);
-				// Books without a cover get no thumbnail and appear in neither panel.
+				// Books without a cover get no thumbnail and appear in neither panel; SaveListFile
+				// keeps the listed ones listed.
 				if (book.CoverExists)
 				{
 					Image thumb = new Image {
@@ -200,12 +202,16 @@ namespace kcb5tools.Pages
 
 		void SaveListFile ()
 		{
-			// Only the listed panel is written; unlisted books are those left out.
+			// The listed panel is written in order; unlisted books are those left out. A listed book
+			// with a thumbnail in neither panel, such as one without a cover, stays listed after
+			// the others.
 			var names = new List<string>();
 			foreach (Image image in ThumbsPanel.Children)
 			{
 				names.Add(image.Tag.ToString());
 			}
+			var unlisted = UnlistedThumbsPanel.Children.Cast<Image>().Select(image => image.Tag.ToString()).ToList();
+			names.AddRange(ColoringBook.GetBookNameList(true).Where(name => !names.Contains(name) && !unlisted.Contains(name)));
 			ColoringBook.SaveBookNameList(names);
 		}
 

@@ -90,20 +90,21 @@ namespace kcb5tools.Pages
             if (response.IsSuccessStatusCode)
             {
                 string r = await response.Content.ReadAsStringAsync();
-                // Each line of the reply becomes one thumbnail, in server order.
-                string[] lines = r.Split('\n');
+                // Each line of the reply becomes one thumbnail, in server order. Empty lines, such as
+                // after a final newline, are no books.
+                string[] lines = r.Split('\n', StringSplitOptions.RemoveEmptyEntries);
                 // The page is kept between visits, so the catalog of the last visit is replaced.
                 CatalogThumbs.Children.Clear();
                 foreach (string line in lines)
                 {
                     AddBookThumb(new BookInfo(line));
                 }
-                // The wait cursor is reset only on success, so after a failed request it stays on.
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    Mouse.OverrideCursor = null;
-                });
             }
+            // The wait cursor is reset whether or not the request succeeded.
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                Mouse.OverrideCursor = null;
+            });
         }
 
         private void LoadColoringBook()
@@ -263,6 +264,11 @@ namespace kcb5tools.Pages
                     {
                         Directory.CreateDirectory(fullDir);
                     }
+                    // A folder entry has no file name; its folder was made just above.
+                    if (entry.Name.Length == 0)
+                    {
+                        continue;
+                    }
                     entry.ExtractToFile(filename);
                 }
 
@@ -276,6 +282,7 @@ namespace kcb5tools.Pages
             string bookName = selectedInfo.name;
             ColoringBook book = new ColoringBook(bookName);
             bool exists = book.Exists;
+            string replacedDir = book.Dir + ".replaced";
             int bookId = selectedInfo.id;
             bool owned = selectedInfo.IsOwned;
             int price = selectedInfo.price;
@@ -292,8 +299,8 @@ namespace kcb5tools.Pages
                     {
                         return;
                     }
-                    // delete book folder
-                    Directory.Delete(book.Dir, true);
+                    // The old folder is moved aside, and deleted only once the new copy is on disk.
+                    Directory.Move(book.Dir, replacedDir);
                 }
                 else
                 {
@@ -317,7 +324,19 @@ namespace kcb5tools.Pages
             Task downloadTask = Task.Run(() => DownloadBook(id, uid, bookId, bookName, book.Dir));
             // Wait blocks the UI thread until every entry is extracted, so the book name is only
             // added to the list and the purchase only recorded after the files are on disk.
-            downloadTask.Wait();
+            try
+            {
+                downloadTask.Wait();
+            }
+            catch (AggregateException ex)
+            {
+                // A failed download leaves no part of the new copy, and a replaced book as it was.
+                if (Directory.Exists(book.Dir)) Directory.Delete(book.Dir, true);
+                if (exists) Directory.Move(replacedDir, book.Dir);
+                MessageBox.Show($"The \"{bookName}\" coloring book could not be downloaded.\n\n{ex.InnerException.Message}", "Download failed");
+                return;
+            }
+            if (exists) Directory.Delete(replacedDir, true);
             ColoringBook.AddToBookNameList(bookName);
 
             // The purchase call is also made for owned and free books; its reply, when it parses

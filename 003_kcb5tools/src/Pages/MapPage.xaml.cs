@@ -254,7 +254,14 @@ namespace kcb5tools.Pages
         }
         private void PageCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!CheckSave()) return;
+            if (!CheckSave())
+            {
+                // The combo goes back to the page still loaded, without asking again.
+                PageCombo.SelectionChanged -= PageCombo_SelectionChanged;
+                PageCombo.SelectedItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null;
+                PageCombo.SelectionChanged += PageCombo_SelectionChanged;
+                return;
+            }
             if (PageCombo.SelectedValue == null) return;
             var item = (ComboBoxItem)PageCombo.SelectedItem;
             page = book.GetColoringPage(item.Content.ToString());

@@ -29,7 +29,10 @@ namespace kcb5tools.Pages
             }
         }
 
-        void Save() {
+        /// <summary>
+        /// False when the old password does not match; nothing is saved then.
+        /// </summary>
+        bool Save() {
             SaveButton.IsEnabled = false;
             if (hasOldPassword)
             {
@@ -47,7 +50,7 @@ namespace kcb5tools.Pages
                         "Password does not match"
                     );
                     SaveButton.IsEnabled = true;
-                    return;
+                    return false;
                 }
             }
             else
@@ -55,7 +58,13 @@ namespace kcb5tools.Pages
                 AppConfig.Instance.Password = PasswordText.Text;
             }
             AppConfig.Save();
+            // The password just saved is the one the next save must be given.
+            oldPassword = AppConfig.Instance.Password;
+            hasOldPassword = !String.IsNullOrEmpty(oldPassword);
+            OldPasswordLabel.Visibility = hasOldPassword ? Visibility.Visible : Visibility.Collapsed;
+            OldPasswordText.Visibility = hasOldPassword ? Visibility.Visible : Visibility.Collapsed;
             MessageBox.Show("Your changes have been saved.", "Saved");
+            return true;
         }
 
         public override bool CanLeave()
@@ -71,7 +80,13 @@ namespace kcb5tools.Pages
                 }
                 else if (result == MessageBoxResult.Yes)
                 {
-                    Save();
+                    // A failed save stays on the page, so the old password can be put right.
+                    if (!Save()) return false;
+                }
+                else
+                {
+                    // No: the changes the combos made to the shared config are dropped.
+                    AppConfig.Reload();
                 }
             }
             return true;
