@@ -59,10 +59,7 @@ namespace kcb5tools.Pages
             }
             AppConfig.Save();
             // The password just saved is the one the next save must be given.
-            oldPassword = AppConfig.Instance.Password;
-            hasOldPassword = !String.IsNullOrEmpty(oldPassword);
-            OldPasswordLabel.Visibility = hasOldPassword ? Visibility.Visible : Visibility.Collapsed;
-            OldPasswordText.Visibility = hasOldPassword ? Visibility.Visible : Visibility.Collapsed;
+            TakeOldPassword();
             MessageBox.Show("Your changes have been saved.", "Saved");
             return true;
         }
@@ -98,15 +95,24 @@ namespace kcb5tools.Pages
             SaveSizeCombo.SelectedValue = sl.ToString();
             Allow allow = AppConfig.Instance.AllowPrint;
             AllowPrintCombo.SelectedValue = allow.ToString();
-            oldPassword = AppConfig.Instance.Password;
-            hasOldPassword = !String.IsNullOrEmpty(oldPassword);
+            TakeOldPassword();
             if (hasOldPassword)
             {
                 PasswordText.Text = DummyPassword;
             }
+            loaded = true;
+        }
+
+        /// <summary>
+        /// The saved password becomes the one a save must be given, and the old password box shows
+        /// only when there is one.
+        /// </summary>
+        void TakeOldPassword()
+        {
+            oldPassword = AppConfig.Instance.Password;
+            hasOldPassword = !String.IsNullOrEmpty(oldPassword);
             OldPasswordLabel.Visibility = hasOldPassword ? Visibility.Visible : Visibility.Collapsed;
             OldPasswordText.Visibility = hasOldPassword ? Visibility.Visible : Visibility.Collapsed;
-            loaded = true;
         }
 
         private void SaveSizeCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
