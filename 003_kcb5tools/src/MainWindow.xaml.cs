@@ -110,9 +110,14 @@ namespace kcb5tools
 				bookPage.Closed += PageClosed;
 			}
 
-			// One BookPage serves New, Import and Edit; the mode is set on every visit.
-			bookPage.Mode = mode;
-			GotoPage(bookPage);
+			// One BookPage serves New, Import and Edit; the mode is set on every visit, only once
+			// the page shown has agreed to leave, so it is not asked again.
+			if (currentPage == null || currentPage.CanLeave())
+			{
+				currentPage = null;
+				bookPage.Mode = mode;
+				GotoPage(bookPage);
+			}
 		}
 
 		void NewBook()

@@ -207,7 +207,8 @@ namespace midavan.Control
             columnCount = cols;
             // With width 640, spacing 8 and 4 columns: (640 - 40) / 4 = 150 wide; ratio 1.5 gives
             // 100 high; height 480 gives (480 - 8) / 108 = 4 rows, 16 per page.
-            colWidth = (availWidth - spacing * (columnCount + 1)) / columnCount;
+            // A grid narrower than its spacing gets zero-wide columns, as a width is never negative.
+            colWidth = Math.Max(0, (availWidth - spacing * (columnCount + 1)) / columnCount);
             rowHeight = (int)(colWidth / thumbWHRatio);
             // At least one row, so a very short grid still shows a clipped row rather than
             // dividing by zero below.

@@ -80,31 +80,37 @@ namespace kcb5tools.Pages
             {
                 Mouse.OverrideCursor = Cursors.Wait;
             });
-            HttpResponseMessage response = await HttpUtil.ServerPostRequest(new Dictionary<string, string>
+            try
             {
-                { "m", "cat" },
-                { "id", id.ToString() },
-                { "uid", uid },
-            }, "svr.php");
-
-            if (response.IsSuccessStatusCode)
-            {
-                string r = await response.Content.ReadAsStringAsync();
-                // Each line of the reply becomes one thumbnail, in server order. Empty lines, such as
-                // after a final newline, are no books.
-                string[] lines = r.Split('\n', StringSplitOptions.RemoveEmptyEntries);
-                // The page is kept between visits, so the catalog of the last visit is replaced.
-                CatalogThumbs.Children.Clear();
-                foreach (string line in lines)
+                HttpResponseMessage response = await HttpUtil.ServerPostRequest(new Dictionary<string, string>
                 {
-                    AddBookThumb(new BookInfo(line));
+                    { "m", "cat" },
+                    { "id", id.ToString() },
+                    { "uid", uid },
+                }, "svr.php");
+
+                if (response.IsSuccessStatusCode)
+                {
+                    string r = await response.Content.ReadAsStringAsync();
+                    // Each line of the reply becomes one thumbnail, in server order. Empty lines, such as
+                    // after a final newline, are no books.
+                    string[] lines = r.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+                    // The page is kept between visits, so the catalog of the last visit is replaced.
+                    CatalogThumbs.Children.Clear();
+                    foreach (string line in lines)
+                    {
+                        AddBookThumb(new BookInfo(line));
+                    }
                 }
             }
-            // The wait cursor is reset whether or not the request succeeded.
-            Application.Current.Dispatcher.Invoke(() =>
+            finally
             {
-                Mouse.OverrideCursor = null;
-            });
+                // The wait cursor is reset whether the request succeeded, failed or threw.
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    Mouse.OverrideCursor = null;
+                });
+            }
         }
 
         private void LoadColoringBook()

@@ -139,6 +139,11 @@ namespace kcb5tools.Pages
         private void BookCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (BookCombo.SelectedValue == null) return;
+            if (!CheckSave())
+            {
+                Revert(BookCombo, BookCombo_SelectionChanged, e);
+                return;
+            }
             book = new ColoringBook(BookCombo.SelectedValue.ToString());
             PageCombo.Items.Clear();
             foreach (var p in book.Pages)
@@ -211,6 +216,7 @@ namespace kcb5tools.Pages
                 {
                     return Save();
                 }
+                changed = false;
             }
             return true;
         }
@@ -256,10 +262,7 @@ namespace kcb5tools.Pages
         {
             if (!CheckSave())
             {
-                // The combo goes back to the page still loaded, without asking again.
-                PageCombo.SelectionChanged -= PageCombo_SelectionChanged;
-                PageCombo.SelectedItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null;
-                PageCombo.SelectionChanged += PageCombo_SelectionChanged;
+                Revert(PageCombo, PageCombo_SelectionChanged, e);
                 return;
             }
             if (PageCombo.SelectedValue == null) return;
@@ -267,6 +270,16 @@ namespace kcb5tools.Pages
             page = book.GetColoringPage(item.Content.ToString());
             LoadColoringPage();
             changed = false;
+        }
+
+        /// <summary>
+        /// The combo goes back to the item still loaded, without asking again.
+        /// </summary>
+        static void Revert(ComboBox combo, SelectionChangedEventHandler handler, SelectionChangedEventArgs e)
+        {
+            combo.SelectionChanged -= handler;
+            combo.SelectedItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null;
+            combo.SelectionChanged += handler;
         }
 
         private void MapPage_SizeChanged(object sender, SizeChangedEventArgs e)
