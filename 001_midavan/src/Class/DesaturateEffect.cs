@@ -49,7 +49,7 @@ namespace midavan.Class
         /// The dependency property registration for desaturation
         /// </summary>
         public static readonly DependencyProperty DesaturationProperty = DependencyProperty.Register("Desaturation", typeof(double), typeof(DesaturateEffect),
-            new UIPropertyMetadata(((double)0.5), PixelShaderConstantCallback(0)));
+            new UIPropertyMetadata(0.5, PixelShaderConstantCallback(0)));
         /// <summary>
         /// The amount of desaturation
         /// </summary>

@@ -64,12 +64,12 @@ namespace midavan.Control
         /// <summary>
         /// A Y outside the rectangle gives a value outside 0..1, which SetValue then clamps.
         /// </summary>
-        double YToValue(double value) => 1 - value / rect.ActualHeight;
+        double YToValue(double y) => 1 - y / rect.ActualHeight;
 
-        private void GoToPos(double Y)
+        private void GoToPos(double y)
         {
             double oldValue = this.value;
-            SetValue(YToValue(Y));
+            SetValue(YToValue(y));
             // Fires on every position change, including the first press. Changing and EndChange
             // pass 0 as the old value, not the previous one.
             ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>(oldValue, value));

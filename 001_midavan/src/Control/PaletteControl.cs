@@ -38,7 +38,7 @@ namespace midavan.Control
 
             // 20 boxes in 2 columns. Box i sits at column i % 2 and row i / 2, so box 7 is at
             // column 1, row 3.
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < Common.PalCols; i++)
             {
                 ColumnDefinitions.Add(new ColumnDefinition());
             }
@@ -64,7 +64,7 @@ namespace midavan.Control
                 el.MouseEnter += El_MouseEnter;
                 el.MouseLeave += El_MouseLeave;
 
-                if ((++col) >= 2)
+                if ((++col) >= Common.PalCols)
                 {
                     col = 0;
                     row++;

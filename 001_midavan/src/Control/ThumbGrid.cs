@@ -235,8 +235,7 @@ namespace midavan.Control
             var colWidth = (availWidth - spacing * (cols + 1)) / cols;
             var rowHeight = (int)(colWidth / thumbWHRatio);
             var rows = (images.Count + cols - 1) / cols;
-            var height = rows * rowHeight + spacing * (rows + 1);
-            return height;
+            return rows * rowHeight + spacing * (rows + 1);
             }
 
         private void SetSelected(object item)
@@ -251,7 +250,7 @@ namespace midavan.Control
                 GoToPage(subscript / perPage);
                 var border = (Border)images[subscript].Parent;
                 if (border != null)
-                    border.BorderBrush = (Brush)FindResource("BrushBorderSelected");
+                    border.BorderBrush = borderBrushSelected;
                 }
             }
 

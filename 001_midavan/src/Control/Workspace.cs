@@ -90,12 +90,12 @@ namespace midavan.Control
 		{
 			get
 			{
-				switch ((int)mode)
+				switch (mode)
 				{
-					case (int)PaintMode.Fill:
-					case (int)PaintMode.RFill:
-					case (int)PaintMode.Brush:
-					case (int)PaintMode.MagicBrush:
+					case PaintMode.Fill:
+					case PaintMode.RFill:
+					case PaintMode.Brush:
+					case PaintMode.MagicBrush:
 						return true;
 				}
 				return false;
@@ -238,19 +238,19 @@ namespace midavan.Control
 			int w = (int)bounds.Width;
 			int h = (int)bounds.Height;
 			int length = 4 * w * h;
-			IntPtr pxls = Marshal.AllocHGlobal(length);
+			IntPtr pixels = Marshal.AllocHGlobal(length);
 			int left = (int)bounds.Left;
 			int top = (int)bounds.Top;
-			virtRTB.CopyPixels(new Int32Rect(left, top, (int)bounds.Width, (int)bounds.Height), pxls, length, 4 * w);
+			virtRTB.CopyPixels(new Int32Rect(left, top, w, h), pixels, length, 4 * w);
 			Color color = ColoringManager.Color;
 			double opacity = ColoringManager.Opacity;
 			if (opacity == 0.0)
 			{
-				Marshal.FreeHGlobal(pxls);
+				Marshal.FreeHGlobal(pixels);
 				return;
 			}
 			double invOp = 1 - opacity;
-			int* p = (int*)pxls.ToPointer();
+			int* p = (int*)pixels.ToPointer();
 			// Buffer rows are w ints wide, and the clicked point is made relative to the box's
 			// top-left corner.
 			int* up = p + (y - top) * w + (x - left);
@@ -265,7 +265,7 @@ namespace midavan.Control
 			// opacity.
 			if (red == color.R && grn == color.G && blu == color.B)
 			{
-				Marshal.FreeHGlobal(pxls);
+				Marshal.FreeHGlobal(pixels);
 				return;
 			}
 			// The blend truncates toward zero. For example, opacity 0.5 over red 255 with color
@@ -278,7 +278,7 @@ namespace midavan.Control
 			// forever, since filled pixels would still match u.
 			if (fill == u)
 			{
-				Marshal.FreeHGlobal(pxls);
+				Marshal.FreeHGlobal(pixels);
 				return;
 			}
 			Sound.Play(Sound.Effect.Splash, false);
@@ -287,7 +287,7 @@ namespace midavan.Control
 			while (stack.Count > 0)
 			{
 				Coord c = stack.Pop();
-				int* fp = (int*)pxls.ToPointer() + c.Y * w + c.X;
+				int* fp = (int*)pixels.ToPointer() + c.Y * w + c.X;
 				if (*fp == u)
 				{
 					*fp = fill;
@@ -311,12 +311,12 @@ namespace midavan.Control
 			}
 			// The filled box is drawn back over exactly its bounds and replaces those pixels when
 			// EndChange renders it.
-			BitmapSource bmp = BitmapSource.Create(w, h, 96, 96, PixelFormats.Pbgra32, null, pxls, length, 4 * w);
+			BitmapSource bmp = BitmapSource.Create(w, h, 96, 96, PixelFormats.Pbgra32, null, pixels, length, 4 * w);
 			using (DrawingContext virtDC = virtDV.RenderOpen())
 			{
 				virtDC.DrawImage(bmp, bounds);
 			}
-			Marshal.FreeHGlobal(pxls);
+			Marshal.FreeHGlobal(pixels);
 			EndChange();
 		}
 
@@ -386,15 +386,13 @@ namespace midavan.Control
 		private void BrushContinueAt(Point pt)
 		{
 			liveLine.Points.Add(pt);
-			var virtPt = new Point(pt.X / scale, pt.Y / scale);
-			virtPoints.Add(virtPt);
+			virtPoints.Add(new Point(pt.X / scale, pt.Y / scale));
 		}
 
 		private void BrushFinishAt(Point pt)
 		{
 			liveLine.Points.Add(pt);
-			var virtPt = new Point(pt.X / scale, pt.Y / scale);
-			virtPoints.Add(virtPt);
+			virtPoints.Add(new Point(pt.X / scale, pt.Y / scale));
 			if (usingMask)
 			{
 				virtMask.ImageSource = maskImageSource;
@@ -531,7 +529,7 @@ namespace midavan.Control
 		{
 			// Taken before resizing so the scroll offsets can be shifted by how far the center
 			// moved. The view then stays on the same spot while zooming.
-			Point old = MainCanvasCenter();
+			Point oldCenter = MainCanvasCenter();
 
 			scale = zoom * scaleFit;
 			wScaled = wPage * scale;
@@ -550,9 +548,9 @@ namespace midavan.Control
 
 			if ((wScaled > ActualWidth) || (hScaled > ActualHeight))
 			{
-				Point new_ = MainCanvasCenter();
-				ScrollInfo.SetHorizontalOffset(ScrollInfo.HorizontalOffset + new_.X - old.X);
-				ScrollInfo.SetVerticalOffset(ScrollInfo.VerticalOffset + new_.Y - old.Y);
+				Point newCenter = MainCanvasCenter();
+				ScrollInfo.SetHorizontalOffset(ScrollInfo.HorizontalOffset + newCenter.X - oldCenter.X);
+				ScrollInfo.SetVerticalOffset(ScrollInfo.VerticalOffset + newCenter.Y - oldCenter.Y);
 			}
 
 			ResizeMask();
@@ -592,10 +590,10 @@ namespace midavan.Control
 
 		public void Redo()
 		{
-			ImageSource fut = history.Redo();
-			if (fut != null)
+			ImageSource future = history.Redo();
+			if (future != null)
 			{
-				ReplacePaint(fut);
+				ReplacePaint(future);
 				Sound.Play(Sound.Effect.Redo, false);
 			}
 		}
@@ -637,8 +635,7 @@ namespace midavan.Control
 		{
 			PrintDialog pd = new PrintDialog();
 			pd.MaxPage = 1;
-			var result = pd.ShowDialog();
-			if (result == true)
+			if (pd.ShowDialog() == true)
 			{
 				PrintCapabilities pcap = pd.PrintQueue.GetPrintCapabilities(pd.PrintTicket);
 				PageImageableArea area = pcap.PageImageableArea;
@@ -650,7 +647,7 @@ namespace midavan.Control
 				// hFit is the widest size when turned 90 degrees, where page width runs along
 				// paper height. For example, a 1000x500 page on an 800x1000 area gives wFit 800
 				// and hFit 1000, so it rotates and prints 1000 by 500.
-				double pageShape = (double)wPage / (double)hPage;
+				double pageShape = (double)wPage / hPage;
 				double wFit = Math.Min(wArea, hArea * pageShape);
 				double hFit = Math.Min(hArea, wArea * pageShape);
 				bool rotate = hFit > wFit;
@@ -662,9 +659,7 @@ namespace midavan.Control
 				{
 					// The image is centered on the paper, turning about its own center when
 					// rotated.
-					double xT = wPaper / 2.0;
-					double yT = hPaper / 2.0;
-					ctx.PushTransform(new TranslateTransform(xT, yT));
+					ctx.PushTransform(new TranslateTransform(wPaper / 2.0, hPaper / 2.0));
 					if (rotate)
 					{
 						ctx.PushTransform(new RotateTransform(90.0));
@@ -681,7 +676,7 @@ namespace midavan.Control
 			int imageSize = AppConfig.Instance.SaveSize;
 			// SaveSize 0 keeps full size. Otherwise the width is capped without upscaling. For
 			// example, 2000x1500 with SaveSize 1000 gives scale 0.5, so the file is 1000x750.
-			double scale = (imageSize == 0) ? 1.0 : Math.Min(1.0, (double)imageSize / (double)wPage);
+			double scale = (imageSize == 0) ? 1.0 : Math.Min(1.0, (double)imageSize / wPage);
 			int wPixels = (int)Math.Round(wPage * scale);
 			int hPixels = (int)Math.Round(hPage * scale);
 			BitmapSource result = RenderedImage(wPixels, hPixels);
@@ -699,7 +694,6 @@ namespace midavan.Control
 			{
 				// OnLoad decodes everything before the stream is closed.
 				PngBitmapDecoder d = new PngBitmapDecoder(s, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
-				ImageSource src = d.Frames[0];
 				using (DrawingContext dc = virtDV.RenderOpen())
 				{
 					// Stretched to the current page size in case the kept file differs.
