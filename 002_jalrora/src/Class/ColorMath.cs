@@ -94,7 +94,7 @@ namespace jalrora.Class
 
 		private static byte HueToRgb(double p, double q, double t)
 		{
-			return (byte)Math.Round((HueToRgbDouble(p, q, t)) * 255.0);
+			return (byte)Math.Round(HueToRgbDouble(p, q, t) * 255.0);
 		}
 		public static Color HslaToColor(double h, double s=1.0, double l=0.5, double a=1.0)
 		{
@@ -171,8 +171,7 @@ namespace jalrora.Class
 				h /= 6.0;
 			}
 
-			HSLA hsla = new HSLA(h, s, l, color.A / 255.0);
-			return hsla;
+			return new HSLA(h, s, l, color.A / 255.0);
 		}
 
 		public static void LightAndDark(Color color, out Color lightColor, out Color darkColor)
@@ -216,20 +215,17 @@ namespace jalrora.Class
 			if (hsla1.L == 1.0) { return hsla2.S; }
 			if (hsla2.L == 1.0) { return hsla1.S; }
 
-			double s = hsla1.S + (hsla2.S - hsla1.S) * ratio;
-			return s;
+			return hsla1.S + (hsla2.S - hsla1.S) * ratio;
 		}
 
 		private static double LAverage(HSLA hsla1, HSLA hsla2, double ratio)
 		{
-			double l = hsla1.L + (hsla2.L - hsla1.L) * ratio;
-			return l;
+			return hsla1.L + (hsla2.L - hsla1.L) * ratio;
 		}
 
 		private static HSLA HSLAverage(HSLA hsla1, HSLA hsla2, double ratio)
 		{
-			HSLA hsla = new HSLA(HAverage(hsla1, hsla2, ratio), SAverage(hsla1, hsla2, ratio), LAverage(hsla1, hsla2, ratio));
-			return hsla;
+			return new HSLA(HAverage(hsla1, hsla2, ratio), SAverage(hsla1, hsla2, ratio), LAverage(hsla1, hsla2, ratio));
 		}
 
 		public static Color Mix(Color color1, Color color2, double ratio)
@@ -252,8 +248,8 @@ namespace jalrora.Class
 				hsla2.H = hsla1.H;
 			}
 
-			unmap(hsla1, ref hueMap);
-			unmap(hsla2, ref hueMap);
+			Unmap(hsla1, ref hueMap);
+			Unmap(hsla2, ref hueMap);
 
 			HSLA hsla = HSLAverage(hsla1, hsla2, ratio);
 			// Hue gap doubled to a 0..1 scale where 1 means opposite hues, whichever hue is lower.
@@ -273,7 +269,7 @@ namespace jalrora.Class
 					else { hsla.H = hsla2.H; }
 				}
 			}
-			map(hsla, ref hueMap);
+			Map(hsla, ref hueMap);
 
 			return hsla.Color;
 		}
@@ -299,7 +295,7 @@ namespace jalrora.Class
 			return new HSLA(RandWithinSet(hues), RandWithinSet(sats), RandWithinSet(lights)).Color;
 		}
 
-		static void unmap(HSLA hsla, ref HueMap a)
+		static void Unmap(HSLA hsla, ref HueMap a)
 		{
 			// Each stretch leaves out its end point, so a stretch of no width is never divided by.
 			// Mix's map holds only zeros, so every hue passes through unchanged.
@@ -311,7 +307,7 @@ namespace jalrora.Class
 			}
 		}
 
-		static void map(HSLA hsla, ref HueMap a)
+		static void Map(HSLA hsla, ref HueMap a)
 		{
 			if (hsla.H < a.k1) {
 				hsla.H = hsla.H * a.dh1 / a.dk1;

@@ -45,17 +45,17 @@ namespace jalrora.Class {
             // Each channel is scaled by the colour's fraction, so it can only get darker: a
             // channel of 200 with a colour channel of 128 gives round(200 × 0.502) = 100.
             double B = color.B / 255.0, G = color.G / 255.0, R = color.R / 255.0;
-            WriteableBitmap wikted = new WriteableBitmap(bmpPaint[level]);
+            WriteableBitmap tinted = new WriteableBitmap(bmpPaint[level]);
 
             // Calculate stride of source
-            int w = wikted.PixelWidth, h = wikted.PixelHeight;
+            int w = tinted.PixelWidth, h = tinted.PixelHeight;
             // Assumes 4 bytes per pixel in B, G, R, A order; alpha at i + 3 is left as it is.
             int strideSource = w * 4;
             int size = strideSource * h;
             byte[] pix = new byte[size];
 
             // Copy image to byte array
-            wikted.CopyPixels(pix, strideSource, 0);
+            tinted.CopyPixels(pix, strideSource, 0);
 
             // Iterate pixel data
             for(int i = 0; i < size; i += 4) {
@@ -65,9 +65,9 @@ namespace jalrora.Class {
             }
 
             // Copy output
-            wikted.WritePixels(new Int32Rect(0, 0, w, h), pix, strideSource, 0);
+            tinted.WritePixels(new Int32Rect(0, 0, w, h), pix, strideSource, 0);
 
-            return wikted;
+            return tinted;
         }
 
 

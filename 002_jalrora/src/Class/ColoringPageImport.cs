@@ -22,7 +22,7 @@ namespace jalrora.Class
 		private int yMin;
 		private int xMax;
 		private int yMax;
-		private readonly string fn;
+		private readonly string filename;
 
 		private BitmapImage bmpSource;
 
@@ -31,13 +31,11 @@ namespace jalrora.Class
 
 		public ColoringPageImport(string filenameSource)
 		{
-			fn = filenameSource;
+			filename = filenameSource;
 
-			List<Color> cl = new List<Color> { Colors.Black, Colors.White };
-			palBlackWhite = new BitmapPalette(cl);
+			palBlackWhite = new BitmapPalette(new List<Color> { Colors.Black, Colors.White });
 
-			List<Color> cl2 = new List<Color> { Colors.Transparent, Colors.White };
-			palTranspWhite = new BitmapPalette(cl2);
+			palTranspWhite = new BitmapPalette(new List<Color> { Colors.Transparent, Colors.White });
 			bmpSource = ImageUtil.SafeLoadImage(filenameSource);
 			w = bmpSource.PixelWidth;
 			h = bmpSource.PixelHeight;
@@ -78,9 +76,8 @@ namespace jalrora.Class
 			// Bounds start at the seed pixel and only grow as MapPixel reaches new pixels.
 			xMax = xMin = x; yMax = yMin = y;
 
-			byte[] pixPaint;
 			// A fresh full-page mask per area, so each PixelArea gets only its own pixels.
-			pixPaint = new byte[w * h];
+			byte[] pixPaint = new byte[w * h];
 
 			var q = new List<Coord>();
 			// A seed on a line pixel yields no area and the caller gets null.
@@ -137,7 +134,7 @@ namespace jalrora.Class
 					// Areas of six pixels or fewer count as noise.
 					if (area.Area <= 6) { areaErrors++; }
 					// More than 50 noise areas or 500 areas in total aborts the whole import.
-					if (areaErrors > 50 || areaList.Count > 500) { throw new Exception("Image is too complex to color: " + fn); }
+					if (areaErrors > 50 || areaList.Count > 500) { throw new Exception("Image is too complex to color: " + filename); }
 				}
 				else {
 					cont = false;

@@ -70,13 +70,13 @@ namespace jalrora.Class
 					// A size of 256 writes 0 here, which the format reads as 256.
 					cursorStream.WriteByte((byte)sizeCursor);   // Width of the source image
 					cursorStream.WriteByte((byte)sizeCursor);   // Height of the source image
-					cursorStream.WriteByte((byte)0);   // Image color count (not needed in this case)
-					cursorStream.WriteByte((byte)0);   // Reserved (ICNS)
+					cursorStream.WriteByte(0);   // Image color count (not needed in this case)
+					cursorStream.WriteByte(0);   // Reserved (ICNS)
 					cursorStream.Write(BitConverter.GetBytes((Int16)x), 0, 2);  // X-Hotspot
 					cursorStream.Write(BitConverter.GetBytes((Int16)y), 0, 2);   // Y-Hotspot
-					cursorStream.Write(BitConverter.GetBytes((Int32)len), 0, 4);  // Size of the data
+					cursorStream.Write(BitConverter.GetBytes(len), 0, 4);  // Size of the data
 					// Data offset 22 is the 6-byte file header plus one 16-byte image entry.
-					cursorStream.Write(BitConverter.GetBytes((Int32)22), 0, 4);   // Offset of the data
+					cursorStream.Write(BitConverter.GetBytes(22), 0, 4);   // Offset of the data
 					cursorStream.Write(data, 0, len);                             // The PNG data
 					// Cursor reads from the current position, so the stream must be rewound first.
 					cursorStream.Seek(0, SeekOrigin.Begin);                       // Rewind the stream.
