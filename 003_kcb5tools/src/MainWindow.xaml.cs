@@ -234,7 +234,7 @@ namespace kcb5tools
 					NewBook();
 					return true;
 
-				case "editbookk":
+				case "editbook":
 					EditBook();
 					return true;
 

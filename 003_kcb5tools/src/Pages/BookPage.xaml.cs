@@ -120,7 +120,7 @@ namespace kcb5tools.Pages
             int w = 480;
             int h = 480;
             var bytes = Enumerable.Repeat((byte)0xff, w * h * 4).ToArray();
-            return BitmapSource.Create(480, 480, 96, 96, PixelFormats.Pbgra32,
+            return BitmapSource.Create(w, h, 96, 96, PixelFormats.Pbgra32,
                 null, bytes, w*4);
         }
 
@@ -203,24 +203,24 @@ namespace kcb5tools.Pages
             var image = ImageUtil.SafeLoadImage(thumbFilename);
             // The file name without extension is the page key. It is stored in Tag and used by the
             // list file, by replacement and by deletion.
-            var menuHeader = Path.GetFileNameWithoutExtension(thumbFilename);
-            var tsImage = new Image
+            var pageKey = Path.GetFileNameWithoutExtension(thumbFilename);
+            var thumb = new Image
             {
                 Width = 240,
                 Height = 180,
                 Margin = new Thickness(4),
                 Stretch = Stretch.Uniform,
                 Cursor = Cursors.Hand,
-                Tag = menuHeader,
-                ToolTip = menuHeader
+                Tag = pageKey,
+                ToolTip = pageKey
             };
-            tsImage.MouseDown += Thumb_MouseDown;
-            tsImage.MouseMove += Thumb_MouseMove;
-            tsImage.MouseUp += Thumb_MouseUp;
-            RenderOptions.SetBitmapScalingMode(tsImage, BitmapScalingMode.HighQuality);
-            tsImage.Source = image;
+            thumb.MouseDown += Thumb_MouseDown;
+            thumb.MouseMove += Thumb_MouseMove;
+            thumb.MouseUp += Thumb_MouseUp;
+            RenderOptions.SetBitmapScalingMode(thumb, BitmapScalingMode.HighQuality);
+            thumb.Source = image;
 
-            ThumbsPanel.Children.Add(tsImage);
+            ThumbsPanel.Children.Add(thumb);
         }
 
         void ReplaceThumbnail(string thumbFilename)
@@ -264,10 +264,9 @@ namespace kcb5tools.Pages
                 "Do you want to continue?", "Delete page?", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
             if (r == MessageBoxResult.Yes)
             {
-                var panel = ThumbsPanel;
                 // The thumbnail is removed from the panel now, but its files are deleted only in
                 // Save.
-                panel.Children.Remove(contextImage);
+                ThumbsPanel.Children.Remove(contextImage);
                 deletePages.Add(contextImage.Tag.ToString());
                 thumbsChanged = true;
             }
@@ -275,9 +274,9 @@ namespace kcb5tools.Pages
 
         private void Thumb_ContextMenu(Image image)
         {
-            var r = FindResource("PageContextMenu") as ContextMenu;
-            r.PlacementTarget = image;
-            r.IsOpen = true;
+            var menu = FindResource("PageContextMenu") as ContextMenu;
+            menu.PlacementTarget = image;
+            menu.IsOpen = true;
             // Remembers which thumbnail opened the menu, for DeletePageMenu_Click.
             contextImage = image;
         }
@@ -297,8 +296,7 @@ namespace kcb5tools.Pages
                 if (draggingThumb)
                 {
                     image.Cursor = Cursors.SizeAll;
-                    var panel = ThumbsPanel;
-                    dragIndex = panel.Children.IndexOf(image);
+                    dragIndex = ThumbsPanel.Children.IndexOf(image);
                     currentDragIndex = dragIndex;
                     image.Opacity = 0.6;
                 }
@@ -363,7 +361,7 @@ namespace kcb5tools.Pages
                     string coverFilename = Path.Combine(sourcePath, "cover.png");
                     if (File.Exists(coverFilename))
                     {
-                        CoverImage.Source = ImageUtil.SafeLoadImage(Path.Combine(sourcePath, "cover.png"));
+                        CoverImage.Source = ImageUtil.SafeLoadImage(coverFilename);
                     }
                     else
                     {
@@ -421,9 +419,9 @@ namespace kcb5tools.Pages
             var list = new List<string>();
             // The list file follows the panel's current order, which is how reordering and
             // removing pages are saved.
-            foreach (Image thumbs in ThumbsPanel.Children)
+            foreach (Image thumb in ThumbsPanel.Children)
             {
-                list.Add(thumbs.Tag.ToString());
+                list.Add(thumb.Tag.ToString());
             }
 
             ColoringBook.SavePageNameList(list, selectedBookName);
@@ -509,8 +507,7 @@ namespace kcb5tools.Pages
 
             foreach (var srcFilename in sourceFiles)
             {
-                var cp = ImportColoringPage(srcFilename, selectedBookName);
-                cp?.Dispose();
+                ImportColoringPage(srcFilename, selectedBookName)?.Dispose();
                 ++count;
                 progress?.Report(count);
                 Common.AllowUIToUpdate();

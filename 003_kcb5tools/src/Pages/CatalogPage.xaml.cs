@@ -153,21 +153,21 @@ namespace kcb5tools.Pages
 			if (draggingThumb)
 			{
 				Point pt = e.GetPosition(ThumbsPanel);
-				var target = PointToThumbIndex(pt, ThumbsPanel);
-				Point ept = e.GetPosition(UnlistedThumbsPanel);
-				var etarget = PointToThumbIndex(ept, UnlistedThumbsPanel);
-				int ntarget;
-				WrapPanel newTarget;
+				var listedIndex = PointToThumbIndex(pt, ThumbsPanel);
+				Point unlistedPt = e.GetPosition(UnlistedThumbsPanel);
+				var unlistedIndex = PointToThumbIndex(unlistedPt, UnlistedThumbsPanel);
+				int newIndex;
+				WrapPanel newPanel;
 				// The listed panel is tested first, so it wins if both report a hit.
-				if (target >= 0)
+				if (listedIndex >= 0)
 				{
-					newTarget = ThumbsPanel;
-					ntarget = target;
+					newPanel = ThumbsPanel;
+					newIndex = listedIndex;
 				}
-				else if (etarget >= 0)
+				else if (unlistedIndex >= 0)
 				{
-					newTarget = UnlistedThumbsPanel;
-					ntarget = etarget;
+					newPanel = UnlistedThumbsPanel;
+					newIndex = unlistedIndex;
 				}
 				else
 				{
@@ -176,16 +176,16 @@ namespace kcb5tools.Pages
 				}
 
 				// Moves only when the slot changes, not on every mouse move.
-				if (newTarget != dragSource || ntarget != currentDragIndex)
+				if (newPanel != dragSource || newIndex != currentDragIndex)
 				{
 					var image = (Image)sender;
 					dragSource.Children.Remove(image);
 					// Clamp needed because removal from the same panel shrinks Count. With 3
 					// thumbs, dragging one to the end gives 3; after removal Count is 2, so it is
 					// inserted at 2.
-					newTarget.Children.Insert(Math.Min(newTarget.Children.Count, ntarget), image);
-					currentDragIndex = ntarget;
-					dragSource = newTarget;
+					newPanel.Children.Insert(Math.Min(newPanel.Children.Count, newIndex), image);
+					currentDragIndex = newIndex;
+					dragSource = newPanel;
 					thumbsChanged = true;
 				}
 			}		

@@ -169,21 +169,21 @@ namespace kcb5tools.Pages
             border.MouseLeave += Border_MouseLeave;
             CatalogThumbs.Children.Add(border);
 
-            var grid = new StackPanel();
-            border.Child = grid;
+            var panel = new StackPanel();
+            border.Child = panel;
 
             // get cover-sm.jpg
-            var image1 = new Image
+            var cover = new Image
             {
                 Width = 120,
                 Height = 120,
                 Margin = spacing,
                 Source = GetBookImage(info.name, "cover-sm.jpg"),
             };
-            grid.Children.Add(image1);
+            panel.Children.Add(cover);
 
             // name
-            var label1 = new Label
+            var nameLabel = new Label
             {
                 Content = info.name,
                 FontSize = 12,
@@ -191,20 +191,20 @@ namespace kcb5tools.Pages
                 Padding = zeroThickness,
                 Width = 120,
             };
-            grid.Children.Add(label1);
+            panel.Children.Add(nameLabel);
 
             // number of images
-            var label2 = new Label
+            var pagesLabel = new Label
             {
                 Content = info.PagesText,
                 FontSize = 12,
                 Padding = zeroThickness,
                 Width = 120,
             };
-            grid.Children.Add(label2);
+            panel.Children.Add(pagesLabel);
 
             // price
-            var label3 = new Label
+            var priceLabel = new Label
             {
                 Content = info.OwnedOrPrice,
                 HorizontalContentAlignment = HorizontalAlignment.Right,
@@ -212,7 +212,7 @@ namespace kcb5tools.Pages
                 Padding = zeroThickness,
                 Width = 120,
             };
-            grid.Children.Add(label3);
+            panel.Children.Add(priceLabel);
             // Lets the UI draw each thumbnail as it is added, rather than all of them once the
             // loop ends.
             Common.AllowUIToUpdate();

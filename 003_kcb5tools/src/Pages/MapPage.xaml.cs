@@ -47,10 +47,10 @@ namespace kcb5tools.Pages
             {
                 PalGrid.RowDefinitions.Add(new RowDefinition());
             }
-            var thckBorder = new Thickness(2);
+            var borderThickness = new Thickness(2);
             elWhite = new Border
             {
-                BorderThickness = thckBorder,
+                BorderThickness = borderThickness,
                 Background = Brushes.White,
                 BorderBrush = Brushes.Transparent
             };
@@ -60,18 +60,18 @@ namespace kcb5tools.Pages
             int iCol = 0, iRow = 1;
             for (int b = 0; b < 4; b++)
             {
-                double d = 0.2 * b + 0.25;
+                double lightness = 0.2 * b + 0.25;
                 for (int j = 0; j < 12; j++)
                 {
                     for (int k = 0; k < 2; k++)
                     {
-                        double e = 0.4 * k + 0.6;
-                        double s = (double)j / 12.0f;
-                        Brush brush = new SolidColorBrush(ColorMath.HslaToColor(s, e, d, 1));
+                        double saturation = 0.4 * k + 0.6;
+                        double hue = j / 12.0;
+                        Brush brush = new SolidColorBrush(ColorMath.HslaToColor(hue, saturation, lightness, 1));
                         var el = new Border();
                         palette.Add(el);
                         palUse.Add(0);
-                        el.BorderThickness = thckBorder;
+                        el.BorderThickness = borderThickness;
                         el.BorderBrush = Brushes.Transparent;
                         el.Background = brush;
                         el.SetValue(Grid.ColumnProperty, iCol);
@@ -80,7 +80,7 @@ namespace kcb5tools.Pages
                         PalGrid.Children.Add(el);
                         var lbl = new Label
                         {
-                            Foreground = d < 0.5 ? Brushes.White : Brushes.Black
+                            Foreground = lightness < 0.5 ? Brushes.White : Brushes.Black
                         };
                         el.Child = lbl;
                         iCol++;
@@ -163,25 +163,25 @@ namespace kcb5tools.Pages
             int w = (int)(ScrollV.ActualWidth - ScrollV.Padding.Left - ScrollV.Padding.Right);
             int h = (int)(ScrollV.ActualHeight - ScrollV.Padding.Top - ScrollV.Padding.Bottom);
             scale = ImageUtil.ScaleToFit(wPage, hPage, w, h);
-            double nw = wPage * scale, nh = hPage * scale;
-            MainCanvas.Width = nw;
-            MainCanvas.Height = nh;
-            BgImage.Width = nw;
-            BgImage.Height = nh;
-            OutlineImage.Width = nw;
-            OutlineImage.Height = nh;
+            double wScaled = wPage * scale, hScaled = hPage * scale;
+            MainCanvas.Width = wScaled;
+            MainCanvas.Height = hScaled;
+            BgImage.Width = wScaled;
+            BgImage.Height = hScaled;
+            OutlineImage.Width = wScaled;
+            OutlineImage.Height = hScaled;
         }
 
         void DrawPixelArea(int iArea, int iPal)
         {
             PixelArea area = page.Areas[iArea];
-            var b = iPal < 0 ? Brushes.White : palette[iPal].Background;
+            var brush = iPal < 0 ? Brushes.White : palette[iPal].Background;
             mask.ImageSource = area.Bmp;
             mask.Viewport = area.Bounds;
             dv.OpacityMask = mask;
             using (DrawingContext dc = dv.RenderOpen())
             {
-                dc.DrawRectangle(b, null, area.Bounds);
+                dc.DrawRectangle(brush, null, area.Bounds);
             }
             rtb.Render(dv);
             UpdateColorIndex(iArea, iPal);
@@ -291,8 +291,7 @@ namespace kcb5tools.Pages
         {
             palUse[index] += change;
             var lbl = (Label)palette[index].Child;
-            string s = palUse[index] != 0 ? palUse[index].ToString() : "";
-            lbl.Content = s;
+            lbl.Content = palUse[index] != 0 ? palUse[index].ToString() : "";
         }
 
         private void UpdateColorIndex(int iArea, int palIndex)
@@ -343,17 +342,17 @@ namespace kcb5tools.Pages
                 if (list.Count > 0)
                 {
                     int first = list[0];
-                    PixelArea combo = areas[first];
+                    PixelArea joined = areas[first];
                     if (list.Count > 1)
                     {
                         for (int i = 1; i < list.Count; i++)
                         {
                             int other = list[i];
-                            combo += areas[other];
+                            joined += areas[other];
                             areas[other].Dispose();
                             areas[other] = null;
                         }
-                        areas[first] = combo;
+                        areas[first] = joined;
                         changed = true;
                     }
                 }

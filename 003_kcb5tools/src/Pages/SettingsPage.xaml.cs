@@ -91,10 +91,8 @@ namespace kcb5tools.Pages
 
         private void SettingsPage_Loaded(object sender, RoutedEventArgs e)
         {
-            int sl = AppConfig.Instance.SaveSize;
-            SaveSizeCombo.SelectedValue = sl.ToString();
-            Allow allow = AppConfig.Instance.AllowPrint;
-            AllowPrintCombo.SelectedValue = allow.ToString();
+            SaveSizeCombo.SelectedValue = AppConfig.Instance.SaveSize.ToString();
+            AllowPrintCombo.SelectedValue = AppConfig.Instance.AllowPrint.ToString();
             TakeOldPassword();
             if (hasOldPassword)
             {
@@ -118,10 +116,10 @@ namespace kcb5tools.Pages
         private void SaveSizeCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             string value = SaveSizeCombo.SelectedValue.ToString();
-            if (!int.TryParse(value, out int sl)) sl = 0;
-            if(AppConfig.Instance.SaveSize != sl)
+            if (!int.TryParse(value, out int saveSize)) saveSize = 0;
+            if(AppConfig.Instance.SaveSize != saveSize)
             {
-                AppConfig.Instance.SaveSize = sl;
+                AppConfig.Instance.SaveSize = saveSize;
                 Modified();
             }
         }
